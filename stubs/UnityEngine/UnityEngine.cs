@@ -434,6 +434,7 @@ namespace UnityEngine
                 if (animator.enabled)
                     animator.Step();
             GameObject.all.RemoveAll(o => o.destroyed);
+            contacts.RemoveWhere(c => c.Item1.gameObject.destroyed || c.Item2.gameObject.destroyed);
             Input.pressed.Clear();
             SceneManagement.SceneManager.LoadPending();
         }
