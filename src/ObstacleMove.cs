@@ -10,10 +10,10 @@ public class ObstacleMove : MonoBehaviour
 
     public Vector2 velocity = new Vector2(-6, 0);
     /// <summary>
-    /// Static and shared by every obstacle, and reset to 1 whenever any obstacle starts, so all of
-    /// them slow down together on one timer.
+    /// Each obstacle's own slow-down timer, set to 1 when it starts; spawning stops at game over,
+    /// so all of them slow down together.
     /// </summary>
-    private static float time;
+    private float time;
 
     private GameManager gameManager;
 
@@ -26,7 +26,7 @@ public class ObstacleMove : MonoBehaviour
     {
         rb.mass = mass;
 
-        // Each newly spawned obstacle restarts the shared slow-down timer.
+        // Each newly spawned obstacle starts its slow-down timer.
         time = 1.0f;
     }
 

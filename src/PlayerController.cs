@@ -104,8 +104,8 @@ public class PlayerController : MonoBehaviour
         boxCollider.enabled = false;
         gameManager.gameOver = true;
         gameManager.EmptyHealth();
-        // Replaces the constraints set by OutOfBounds, so the ship can move again but not rotate.
-        rb.constraints = RigidbodyConstraints2D.FreezeRotation;
+        // Keeps a freeze set by OutOfBounds, so the ship stays put there, and stops rotation.
+        rb.constraints |= RigidbodyConstraints2D.FreezeRotation;
         gravity = 0;
 
         ps.Stop();
