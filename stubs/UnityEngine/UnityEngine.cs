@@ -347,7 +347,7 @@ namespace UnityEngine
         // A folder under the user's config folder, made on first use; the tests point it elsewhere.
         public static string persistentDataPath
         {
-            get => Directory.CreateDirectory(dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SpaceGame")).FullName;
+            get => Directory.CreateDirectory(dataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "SpaceGame")).FullName;
             set => dataPath = value;
         }
 
