@@ -57,7 +57,7 @@ public class ObstacleMove : MonoBehaviour
         Vector2 vel = rb.velocity;
         // Only horizontal speed is capped; vertical velocity from collisions is kept.
         vel.x = Mathf.Clamp(vel.x, -maxSpeed, maxSpeed);
-        rb.velocity = new Vector2(vel.x, vel.y);
+        rb.velocity = vel;
     }
 
     private void DestroyOutOfBounds()
